@@ -7,17 +7,12 @@ namespace Lornevia.OperationControl.NormalOperation
     using System.Runtime.InteropServices;
     using System.Diagnostics;
     using Lornevia.CommonAndInterfaces.Interop.Parameter2;
-    using Lornevia.CommonAndInterfaces.Interop.Persist2;
-    using Lornevia.CommonAndInterfaces.Interop.ComConnector;
-    using Lornevia.CommonAndInterfaces.Interop.EkConnector;
     using Lornevia.CommonAndInterfaces.Interop.MmiManagement;
     using Lornevia.CommonAndInterfaces.Interop.StatusMessageManagement;
-    using Lornevia.CommonAndInterfaces.Interop.RemoteCommandManagement;
     using Lornevia.CommonAndInterfaces.Interop.ComponentManagement;
     using Lornevia.CommonAndInterfaces.Interop.HelpManagement;
     using Lornevia.CommonAndInterfaces.Utility;
     using Lornevia.CommonAndInterfaces.Utility.Logging;
-    using Lornevia.CommonAndInterfaces.Utility.Common;
 
     /// <summary> 
     /// Normal operation dialog for channel mode, pulse duration, power and transducer depth.

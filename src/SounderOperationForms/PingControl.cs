@@ -8,7 +8,6 @@ using Lornevia.CommonAndInterfaces.Interop.HelpManagement;
 using Lornevia.CommonAndInterfaces.Interop.Parameter2;
 using Lornevia.CommonAndInterfaces.Interop.EKDefinitions;
 using Lornevia.CommonAndInterfaces.Interop.StructuredParameterStorage;
-using Lornevia.CommonAndInterfaces.Interop.RemoteCommandManagement;
 using Lornevia.CommonAndInterfaces.Interop.PersistState;
 using Lornevia.CommonAndInterfaces.Utility.Parameter.User;
 using Lornevia.CommonAndInterfaces.Utility;
@@ -271,6 +270,22 @@ namespace Lornevia.OperationControl.SounderOperationForms {
 		#endregion
 
 		#region IFormControl members
+
+		public void Initialize(object p) {
+			// p is an object array: element 0 is the service provider and element 1, if present,
+			// the state storage. A failure is swallowed, so the form may open unconnected.
+			try {
+				object[] parameters = p as object[];
+				ServiceLocator serviceLocator = new ServiceLocator(parameters[0]);
+				integrator = serviceLocator.LocateService(typeof(IComponentIntegrator)) as IComponentIntegrator;
+				parameterServer = serviceLocator.LocateService(typeof(IParameterServer)) as IParameterServer;
+				helpManager = serviceLocator.LocateService(typeof(IHelpMgr)) as IHelpMgr;
+				if (parameters.Length > 1) {
+					stateStorage = parameters[1] as IStructuredParameterStorage2;
+				}
+				InitializeParameters(parameterServer);
+			} catch (Exception) {}
+		}
 
 		public uint Activate(int lModeless) {
 			try {

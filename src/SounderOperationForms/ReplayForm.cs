@@ -17,13 +17,11 @@ namespace Lornevia.OperationControl.SounderOperationForms
     using Lornevia.CommonAndInterfaces.Interop.ComponentManagement;
     using Lornevia.CommonAndInterfaces.Interop.StatusMessageManagement;
     using Lornevia.CommonAndInterfaces.Interop.StructuredParameterStorage;
-    using Lornevia.CommonAndInterfaces.Interop.RemoteCommandManagement;
     using Lornevia.CommonAndInterfaces.ManagedInterfaces;
     using Lornevia.CommonAndInterfaces.Utility;
     using Lornevia.CommonAndInterfaces.Utility.Logging;
     using Lornevia.CommonAndInterfaces.Utility.Parameter.User;
     using Lornevia.CommonAndInterfaces;
-    using Lornevia.CommonAndInterfaces.Interop.EKDefines;
     //
     // Summary:
     //     ReplayForm.
