@@ -508,6 +508,12 @@ namespace Lornevia.OperationControl.SounderOperationForms
                 return;
             }
 
+            // A NotInvalidated change is the list view's own edit, sent from
+            // listViewFiles_SelectedIndexChanged; rebuilding the rows from it in the middle of Up or
+            // Down would drop rows.
+            if (args.changeType == ParameterProxy.ChangeType.NotInvalidated)
+                return;
+
             if (args.parameterValue == null)
                 return;
 
