@@ -721,13 +721,14 @@ namespace Lornevia.OperationControl.SounderOperationForms {
 			}
 			else
 			{
+				// Incoming and outgoing triggering share the single synchroniser port parameter.
+				// Choosing an incoming port overwrites the outgoing one. It is written before the
+				// mode, whose change refills the combo box from the port parameter.
+				this.synchroniserPort.Set(comboBoxInTriggeringPort.SelectedItem.ToString());
 				// This is a bitwise test against the icActive value, not an equality test. Mode is
 				// rewritten only when that bit is clear.
 				if((this.transceiverManagerMode.GetValue() & (int)enumExternalTrig.icActive) == 0)
 					this.transceiverManagerMode.Set((int)enumExternalTrig.icActive);
-				// Incoming and outgoing triggering share the single synchroniser port parameter.
-				// Choosing an incoming port overwrites the outgoing one.
-				this.synchroniserPort.Set(comboBoxInTriggeringPort.SelectedItem.ToString());
 				if((this.synchroniserMode.GetValue() & (int)EK_SYNCR_MODE_BITS.SYNCR_INPUT_TRIGGER) == 0)
 					this.synchroniserMode.Set((synchroniserMode.GetValue() +(int)EK_SYNCR_MODE_BITS.SYNCR_INPUT_TRIGGER));
 			}

@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Design;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Lornevia.CommonAndInterfaces.Interop.HelpManagement;
+using Lornevia.CommonAndInterfaces.Interop.MmiManagement;
+using Lornevia.CommonAndInterfaces.Interop.Parameter2;
+using Lornevia.CommonAndInterfaces.Interop.StatusMessageManagement;
+using Lornevia.CommonAndInterfaces.ManagedInterfaces;
+using Lornevia.CommonAndInterfaces.Utility;
+using Lornevia.Stubs;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Joins a dialog as the host does: the stand-in server with the test's own parameters, the
+/// services in a ServiceContainer, NotifyActiveSourceChanged, Initialize; then pumps the values in.
+/// </summary>
+class Harness<T> where T : Form, IFormControl, new()
+{
+    public ParameterServer Server;
+    public StateStorage Storage = new StateStorage();
+    public List<string> HelpTopics = new List<string>();
+    public T Form;
+
+    class RecordingHelp : IHelpMgr
+    {
+        public List<string> topics;
+        public void ShowHelp(object pOwner, string bstrTopic) { topics.Add(bstrTopic); }
+    }
+
+    public Harness(string parameters, string source = "Local", bool show = true, StateStorage storage = null)
+    {
+        if (storage != null)
+            Storage = storage;
+        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        Server = ParameterServer.Load(new StringReader(parameters));
+        ServiceContainer services = new ServiceContainer();
+        services.AddService(typeof(IParameterServerDN), Server);
+        services.AddService(typeof(IParameterServer), Server);
+        services.AddService(typeof(IPositionableParameterServerClient), Server);
+        services.AddService(typeof(IHelpMgr), new RecordingHelp { topics = HelpTopics });
+        services.AddService(typeof(ILanguageManager), new LanguageManager(Server));
+        services.AddService(typeof(IDataSourceManager), new DataSourceManager(source));
+        services.AddService(typeof(IStatusMessageSink3), new StatusMessageSink());
+        Form = new T();
+        IDataSourceObserver observer = Form as IDataSourceObserver;
+        if (observer != null)
+            observer.NotifyActiveSourceChanged(source);
+        Form.Initialize(new object[] { services, Storage });
+        if (show)
+            Form.Show();
+        Pump();
+    }
+
+    public static void Pump()
+    {
+        for (int i = 0; i < 10; i++)
+        {
+            Application.DoEvents();
+            Thread.Sleep(5);
+        }
+    }
+
+    public C Get<C>(string name) where C : Control
+    {
+        return (C)Form.Controls.Find(name, true)[0];
+    }
+
+    public object Value(string path)
+    {
+        return Server.GetValue(path);
+    }
+
+    /// <summary>
+    /// Another client's write: it reaches the dialog as a value from the server.
+    /// </summary>
+    public void Write(string path, object value)
+    {
+        int cookie = 0, reserved = 0;
+        Server.SetParameterByTime_r(path, value, 0, this, ref cookie, ref reserved);
+        Pump();
+    }
+
+    /// <summary>
+    /// A click as the user's: on a button or radio button through PerformClick, else OnClick.
+    /// </summary>
+    public void Click(string name)
+    {
+        Control control = Get<Control>(name);
+        IButtonControl button = control as IButtonControl;
+        if (button != null)
+            button.PerformClick();
+        else
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+        Pump();
+    }
+
+    /// <summary>
+    /// The user picks an item of a combo box from its list.
+    /// </summary>
+    public void Pick(string name, int index)
+    {
+        ComboBox comboBox = Get<ComboBox>(name);
+        comboBox.SelectedIndex = index;
+        typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(comboBox, new object[] { EventArgs.Empty });
+        Pump();
+    }
+
+    /// <summary>
+    /// Shows the dialog through Activate and does the user's part once it is shown.
+    /// </summary>
+    public uint Activate(Action whileShown)
+    {
+        Exception failure = null;
+        Form.Shown += delegate
+        {
+            Form.BeginInvoke((Action)delegate
+            {
+                try
+                {
+                    whileShown();
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                    Form.Close();
+                }
+            });
+        };
+        uint result = Form.Activate(0);
+        Pump();
+        if (failure != null)
+            throw failure;
+        return result;
+    }
+}
