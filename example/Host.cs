@@ -5,12 +5,7 @@ using System.ComponentModel.Design;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using Lornevia.CommonAndInterfaces.Interop.HelpManagement;
 using Lornevia.CommonAndInterfaces.Interop.MmiManagement;
-using Lornevia.CommonAndInterfaces.Interop.Parameter2;
-using Lornevia.CommonAndInterfaces.Interop.StatusMessageManagement;
-using Lornevia.CommonAndInterfaces.ManagedInterfaces;
-using Lornevia.CommonAndInterfaces.Utility;
 using Lornevia.OperationControl.NormalOperation;
 using Lornevia.Stubs;
 
@@ -32,14 +27,7 @@ static class Host
             storage.Load(args[2]);
         }
 
-        ServiceContainer services = new ServiceContainer();
-        services.AddService(typeof(IParameterServerDN), server);
-        services.AddService(typeof(IParameterServer), server);
-        services.AddService(typeof(IPositionableParameterServerClient), server);
-        services.AddService(typeof(IHelpMgr), new HelpViewer());
-        services.AddService(typeof(ILanguageManager), new LanguageManager(server));
-        services.AddService(typeof(IDataSourceManager), new DataSourceManager(source));
-        services.AddService(typeof(IStatusMessageSink3), new StatusMessageSink());
+        ServiceContainer services = HostServices.Create(server, new HelpViewer(), source);
 
         Type formType = typeof(NormalOperationForm).Assembly.GetTypes().FirstOrDefault(type =>
             type.FullName == args[0] || type.GetCustomAttributes(typeof(ProgIdAttribute), false)

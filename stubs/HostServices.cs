@@ -3,14 +3,37 @@
 // thing that lets the dialogs run: see README.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Design;
 using System.IO;
 using Lornevia.CommonAndInterfaces.Interop.HelpManagement;
+using Lornevia.CommonAndInterfaces.Interop.Parameter2;
 using Lornevia.CommonAndInterfaces.Interop.StatusMessageManagement;
 using Lornevia.CommonAndInterfaces.Interop.StructuredParameterStorage;
 using Lornevia.CommonAndInterfaces.ManagedInterfaces;
+using Lornevia.CommonAndInterfaces.Utility;
 
 namespace Lornevia.Stubs
 {
+    public static class HostServices
+    {
+        /// <summary>
+        /// The services as the host hands them to a dialog: the server under all three server
+        /// types, the given help viewer, and the other stand-ins.
+        /// </summary>
+        public static ServiceContainer Create(ParameterServer server, IHelpMgr helpViewer, string source)
+        {
+            ServiceContainer services = new ServiceContainer();
+            services.AddService(typeof(IParameterServerDN), server);
+            services.AddService(typeof(IParameterServer), server);
+            services.AddService(typeof(IPositionableParameterServerClient), server);
+            services.AddService(typeof(IHelpMgr), helpViewer);
+            services.AddService(typeof(ILanguageManager), new LanguageManager(server));
+            services.AddService(typeof(IDataSourceManager), new DataSourceManager(source));
+            services.AddService(typeof(IStatusMessageSink3), new StatusMessageSink());
+            return services;
+        }
+    }
+
     /// <summary>
     /// State storage: names to values, kept in a file of name=value lines.
     /// </summary>

@@ -7,10 +7,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Lornevia.CommonAndInterfaces.Interop.HelpManagement;
 using Lornevia.CommonAndInterfaces.Interop.MmiManagement;
-using Lornevia.CommonAndInterfaces.Interop.Parameter2;
-using Lornevia.CommonAndInterfaces.Interop.StatusMessageManagement;
-using Lornevia.CommonAndInterfaces.ManagedInterfaces;
-using Lornevia.CommonAndInterfaces.Utility;
 using Lornevia.Stubs;
 using Xunit;
 
@@ -39,14 +35,7 @@ class Harness<T> where T : Form, IFormControl, new()
             Storage = storage;
         SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
         Server = ParameterServer.Load(new StringReader(parameters));
-        ServiceContainer services = new ServiceContainer();
-        services.AddService(typeof(IParameterServerDN), Server);
-        services.AddService(typeof(IParameterServer), Server);
-        services.AddService(typeof(IPositionableParameterServerClient), Server);
-        services.AddService(typeof(IHelpMgr), new RecordingHelp { topics = HelpTopics });
-        services.AddService(typeof(ILanguageManager), new LanguageManager(Server));
-        services.AddService(typeof(IDataSourceManager), new DataSourceManager(source));
-        services.AddService(typeof(IStatusMessageSink3), new StatusMessageSink());
+        ServiceContainer services = HostServices.Create(Server, new RecordingHelp { topics = HelpTopics }, source);
         Form = new T();
         IDataSourceObserver observer = Form as IDataSourceObserver;
         if (observer != null)
