@@ -7,6 +7,8 @@ using System.Threading;
 using System.Windows.Forms;
 using Lornevia.CommonAndInterfaces.Interop.HelpManagement;
 using Lornevia.CommonAndInterfaces.Interop.MmiManagement;
+using Lornevia.CommonAndInterfaces.Interop.Parameter2;
+using Lornevia.CommonAndInterfaces.ManagedInterfaces;
 using Lornevia.Stubs;
 using Xunit;
 
@@ -29,13 +31,18 @@ class Harness<T> where T : Form, IFormControl, new()
         public void ShowHelp(object pOwner, string bstrTopic) { topics.Add(bstrTopic); }
     }
 
-    public Harness(string parameters, string source = "Local", bool show = true, StateStorage storage = null)
+    public Harness(string parameters, string source = "Local", bool show = true, StateStorage storage = null, IDataSourceManager dataSources = null)
     {
         if (storage != null)
             Storage = storage;
         SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
         Server = ParameterServer.Load(new StringReader(parameters));
         ServiceContainer services = HostServices.Create(Server, new RecordingHelp { topics = HelpTopics }, source);
+        if (dataSources != null)
+        {
+            services.RemoveService(typeof(IDataSourceManager));
+            services.AddService(typeof(IDataSourceManager), dataSources);
+        }
         Form = new T();
         IDataSourceObserver observer = Form as IDataSourceObserver;
         if (observer != null)
@@ -101,6 +108,25 @@ class Harness<T> where T : Form, IFormControl, new()
     }
 
     /// <summary>
+    /// Activate on a new dialog whose Initialize failed: it must not show (a shown one is closed
+    /// at once); gives Activate's result.
+    /// </summary>
+    public static uint ActivateAfterFailedInitialize()
+    {
+        T form = new T();
+        bool shown = false;
+        form.Shown += delegate
+        {
+            shown = true;
+            form.BeginInvoke((Action)form.Close);
+        };
+        form.Initialize("no services");
+        uint result = form.Activate(0);
+        Assert.False(shown);
+        return result;
+    }
+
+    /// <summary>
     /// Shows the dialog through Activate and does the user's part once it is shown.
     /// </summary>
     public uint Activate(Action whileShown)
@@ -127,4 +153,21 @@ class Harness<T> where T : Form, IFormControl, new()
             throw failure;
         return result;
     }
+}
+
+/// <summary>
+/// Another client's subscription: every value the server sends it, the first one included.
+/// </summary>
+class Recorder : IParameterSubscriber2
+{
+    public List<object> values = new List<object>();
+
+    public Recorder(ParameterServer server, string path)
+    {
+        int cookie = 0, reserved = 0;
+        server.GetParameter_r(path, this, ref cookie, ref reserved);
+    }
+
+    public void NotifyAttributeChanged(int lCookie, string bstrAttribName, object vAttribValue, object pIUnkParam) { }
+    public void NotifyValueChanged(int lCookie, object vPar, ulong dwlTime, object pIUnkParam) { values.Add(vPar); }
 }

@@ -144,6 +144,9 @@ public class NormalOperationFormTests
         cancelled.Get<NumericUpDown>("numericUpDownTransducerDepth1").Value = 4;
         Assert.Equal(1u, cancelled.Activate(() => cancelled.Click("Cancel")));
         Assert.Equal(5.5, cancelled.Value(Path(Mux + " 1-1", "TransducerDepth")));
+
+        // A dialog that cannot be shown is no OK.
+        Assert.Equal(1u, new Harness<NormalOperationForm>(Parameters()).Form.Activate(0));
     }
 
     [Fact]

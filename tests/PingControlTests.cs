@@ -146,6 +146,10 @@ public class PingControlTests
         }));
         Assert.False(h.Form.Visible);
         Assert.Equal(new[] { "ek6_para_ping_control.html" }, h.HelpTopics);
+
+        // A failure is no OK: a dialog that cannot be shown, or has no parameter set.
+        Assert.Equal(1u, Open(0, 16, 0x01).Form.Activate(0));
+        Assert.Equal(1u, Harness<PingControl>.ActivateAfterFailedInitialize());
     }
 
     [Fact]

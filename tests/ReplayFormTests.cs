@@ -1,11 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using Lornevia.CommonAndInterfaces.Interop.Parameter2;
+using Lornevia.CommonAndInterfaces.ManagedInterfaces;
 using Lornevia.OperationControl.SounderOperationForms;
 using Lornevia.Stubs;
 using Xunit;
@@ -37,14 +36,19 @@ public class ReplayFormTests : IDisposable
         return string.Join(";", names.Select(File));
     }
 
-    Harness<ReplayForm> Open(string files, string source = "Local", bool show = true, StateStorage storage = null)
+    Harness<ReplayForm> Open(string files, string source = "Local", bool show = true, StateStorage storage = null, IDataSourceManager dataSources = null)
     {
         return new Harness<ReplayForm>(
             "string " + Operation + "MainOperation = Normal\n"
             + "int " + Operation + "FileLoop = 1\n"
             + "string " + Operation + "ReplayFile = " + files + "\n"
             + "string Local/Language/Operation/StartReplayMode = Wiedergabe beginnt\n"
-            + "string Local/Language/Operation/ReplayModeTitle = Wiedergabe\n", source, show, storage);
+            + "string Local/Language/Operation/ReplayModeTitle = Wiedergabe\n", source, show, storage, dataSources);
+    }
+
+    class NoActiveSource : IDataSourceManager
+    {
+        public object ActiveDataSource { get { return null; } }
     }
 
     static string[] Rows(Harness<ReplayForm> h)
@@ -58,13 +62,6 @@ public class ReplayFormTests : IDisposable
         Harness<ReplayForm>.Pump();
     }
 
-    class Recorder : IParameterSubscriber2
-    {
-        public List<object> values = new List<object>();
-        public void NotifyAttributeChanged(int lCookie, string bstrAttribName, object vAttribValue, object pIUnkParam) { }
-        public void NotifyValueChanged(int lCookie, object vPar, ulong dwlTime, object pIUnkParam) { values.Add(vPar); }
-    }
-
     [Fact]
     public void OpenListsTheFilesDropsMissingOnesAndShowsLoop()
     {
@@ -74,6 +71,8 @@ public class ReplayFormTests : IDisposable
         Assert.Equal(Files("b.raw", "a.raw"), h.Value(Operation + "ReplayFile"));
         Assert.True(h.Get<CheckBox>("checkBoxLoop").Checked);
         Assert.True(h.Get<Button>("buttonAddFile").Enabled);
+        // With no active data source the files of the default source are listed.
+        Assert.Equal(new[] { "b.raw", "a.raw" }, Rows(Open(Files("b.raw", "a.raw"), dataSources: new NoActiveSource())));
     }
 
     [Fact]
@@ -155,9 +154,7 @@ public class ReplayFormTests : IDisposable
     public void OkStartsReplayWithThePendingLoopAndCancelAcceptsNothing()
     {
         var h = Open(Files("a.raw"), show: false);
-        var recorder = new Recorder();
-        int cookie = 0, reserved = 0;
-        h.Server.GetParameter_r(Operation + "MainOperation", recorder, ref cookie, ref reserved);
+        var recorder = new Recorder(h.Server, Operation + "MainOperation");
         Assert.Equal(0u, h.Activate(() =>
         {
             h.Click("checkBoxLoop");
@@ -175,6 +172,10 @@ public class ReplayFormTests : IDisposable
         }));
         Assert.Equal(1, cancelled.Value(Operation + "FileLoop"));
         Assert.Equal("Normal", cancelled.Value(Operation + "MainOperation"));
+
+        // A failure is no OK: a dialog that cannot be shown, or has no parameter set.
+        Assert.Equal(1u, Open(Files("a.raw")).Form.Activate(0));
+        Assert.Equal(1u, Harness<ReplayForm>.ActivateAfterFailedInitialize());
     }
 
     [Fact]

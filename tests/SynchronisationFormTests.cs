@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Forms;
 using Lornevia.OperationControl.SounderOperationForms;
 using Xunit;
@@ -30,6 +31,14 @@ public class SynchronisationFormTests
     {
         Assert.True(Open(0x09).Get<RadioButton>("radioButtonSlave").Checked);
         Assert.True(Open(0x01).Get<RadioButton>("radioButtonNone").Checked);
+        // Another client's mode moves the radio buttons; the one unchecked writes nothing back.
+        var h = Open(0x01);
+        var recorder = new Recorder(h.Server, Sync + "SyncMode");
+        int[] modes = { 0x05, 0x09, 0x05, 0x01, 0x09, 0x01 };
+        foreach (int mode in modes)
+            h.Write(Sync + "SyncMode", mode);
+        Assert.Equal(new object[] { 0x01 }.Concat(modes.Cast<object>()), recorder.values);
+        Assert.True(h.Get<RadioButton>("radioButtonNone").Checked);
     }
 
     [Fact]
@@ -59,5 +68,6 @@ public class SynchronisationFormTests
         Assert.False(h.Form.Visible);
         var cancelled = Open(0x01, false);
         Assert.Equal(1u, cancelled.Activate(() => cancelled.Click("ButtonCancel")));
+        Assert.Equal(1u, Harness<SynchronisationForm>.ActivateAfterFailedInitialize());
     }
 }

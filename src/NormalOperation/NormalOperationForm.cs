@@ -778,8 +778,8 @@ namespace Lornevia.OperationControl.NormalOperation
         }
 
         /// <summary>
-        /// Blocks until the dialog closes. If ShowDialog throws, the caller still gets
-        /// USERACTION_OK.
+        /// Blocks until the dialog closes. If ShowDialog throws, the caller gets
+        /// USERACTION_CANCEL.
         /// </summary>
         public uint Activate(int lModeless)
         {
@@ -797,7 +797,7 @@ namespace Lornevia.OperationControl.NormalOperation
             catch (Exception)
             {
             }
-            return (uint)UserAction.USERACTION_OK;
+            return (uint)UserAction.USERACTION_CANCEL;
         }
         #endregion
 

@@ -288,6 +288,10 @@ namespace Lornevia.OperationControl.SounderOperationForms {
 		}
 
 		public uint Activate(int lModeless) {
+			// Without a parameter set (Initialize failed) the dialog is not shown.
+			if (paramSet == null) {
+				return 1;
+			}
 			try {
 				if( stateStorage != null )  {
 					// The stored window position is applied before the dialog is shown, so the
@@ -296,10 +300,12 @@ namespace Lornevia.OperationControl.SounderOperationForms {
 				}
 
 				// This blocks until the dialog closes. Parameters are terminated only afterwards,
-				// and any exception is swallowed so that 0 is always returned.
+				// and an exception is swallowed and returns 1.
 				ShowDialog();
 				TerminateParameters();
-			} catch (Exception) {}
+			} catch (Exception) {
+				return 1;
+			}
 
 			return 0;
 		}
@@ -485,8 +491,9 @@ namespace Lornevia.OperationControl.SounderOperationForms {
 			if (args.changeType == ParameterProxy.ChangeType.NotInvalidated) return;
 
 			// The auxiliary entry must stay at index 0. Several handlers treat index 0 as "no
-			// serial port". Items are appended, not replaced, so a repeated notification adds
-			// duplicates.
+			// serial port". A repeated notification replaces the items.
+			comboBoxInTriggeringPort.Items.Clear();
+			comboBoxOutTriggeringPort.Items.Clear();
 			comboBoxInTriggeringPort.Items.Add("GPT Auxilliary Port");
             string portStr = args.parameterValue.ToString();          
             // The value is a comma-separated list, for example "COM1,COM2" gives two entries in

@@ -300,12 +300,14 @@ namespace Lornevia.OperationControl.SounderOperationForms
                 IDataSourceManager dataSourceManager = serviceLocator.LocateService(
                     typeof(IDataSourceManager)) as IDataSourceManager;
                 // serverApplicationPrefix is set here, before InitializeParameters, because the
-                // parameter set subscribes under that prefix. When the active data source is not
-                // an ILocalApplication, adding and removing files are disabled.
+                // parameter set subscribes under that prefix; with no active data source it stays
+                // as it is. When the active data source is not an ILocalApplication, adding and
+                // removing files are disabled.
                 if (dataSourceManager != null)
                 {
                     IDataSource rds = dataSourceManager.ActiveDataSource as IDataSource;
-                    serverApplicationPrefix = rds.UniqueName;
+                    if (rds != null)
+                        serverApplicationPrefix = rds.UniqueName;
                     //
                     // Disable for client app
                     if (!(rds is ILocalApplication))
@@ -326,11 +328,13 @@ namespace Lornevia.OperationControl.SounderOperationForms
 
         /// <summary>
         /// Returns 0 when the dialog closed with OK and 1 otherwise. The parameter set is
-        /// terminated only after the modal dialog has returned. If an exception occurs, the method
-        /// returns 0.
+        /// terminated only after the modal dialog has returned. Without a parameter set (Initialize
+        /// failed) the dialog is not shown; if an exception occurs, the method returns 1.
         /// </summary>
         public uint Activate(int lModeless)
         {
+            if (paramSet == null)
+                return 1u;
             try
             {
                 // Load window position info
@@ -350,7 +354,7 @@ namespace Lornevia.OperationControl.SounderOperationForms
             catch (System.Exception)
             {
             }
-            return 0u;
+            return 1u;
         }
 
         /// <summary>

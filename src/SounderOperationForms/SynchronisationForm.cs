@@ -181,11 +181,11 @@ namespace Lornevia.OperationControl.SounderOperationForms
     /// <summary>
     /// The NotifyActivating method is declared in the BaseForm and has to be implemented by 
     /// each derived form. The method is called directly before the form is activated
-    /// and made visible.
+    /// and made visible. Without a parameter set (Initialize failed) the form is not shown.
     /// </summary>
     protected override bool NotifyActivating(int mode)
     {
-      return true;
+      return paramSet != null;
     }
 
     /// <summary>
@@ -252,7 +252,7 @@ namespace Lornevia.OperationControl.SounderOperationForms
       // Clears only the master and slave bits and keeps the other bits, e.g. 0x0D becomes 0x01.
       // The guard also stops a Set when a server update checks this button and the value already
       // matches, so no echo loop starts.
-      if((syncMode.GetValue() & 0x0C) != 0)    
+      if(radioButtonNone.Checked && (syncMode.GetValue() & 0x0C) != 0)
       {
         int x = syncMode.GetValue() & ~0x0C;
         syncMode.Set(x);
@@ -261,7 +261,7 @@ namespace Lornevia.OperationControl.SounderOperationForms
 
     private void radioButtonSlave_CheckedChanged(object sender, System.EventArgs e)
     {
-      if((syncMode.GetValue() & 0x08) == 0)
+      if(radioButtonSlave.Checked && (syncMode.GetValue() & 0x08) == 0)
       {
         // Adding 0x08 works like OR because the check above proves the bit is clear. It also
         // clears the master bit, e.g. 0x05 becomes 0x09.
@@ -272,7 +272,7 @@ namespace Lornevia.OperationControl.SounderOperationForms
 
     private void radioButtonMaster_CheckedChanged(object sender, System.EventArgs e)
     {
-      if((syncMode.GetValue() & 0x04) == 0)
+      if(radioButtonMaster.Checked && (syncMode.GetValue() & 0x04) == 0)
       {
         // Adding 0x04 works like OR because the check above proves the bit is clear. It also
         // clears the slave bit, e.g. 0x09 becomes 0x05.
