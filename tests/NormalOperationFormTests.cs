@@ -33,8 +33,9 @@ public class NormalOperationFormTests
 
     /// <summary>
     /// Rows: 1-2 on a multiplexing transceiver (2 a slave with its own mode and power), 3-4 on a
-    /// transceiver that does not multiplex, 5-6 on a multiplexing one whose id shares only a
-    /// 7-character token with its channels.
+    /// transceiver that does not multiplex (4 with a mode outside its table), 5-6 on a
+    /// multiplexing one whose id shares only a 7-character token with its channels (6 with a
+    /// pulse length and power outside their tables).
     /// </summary>
     static string Parameters(string prefix = "Local")
     {
@@ -44,7 +45,7 @@ public class NormalOperationFormTests
             + Transceiver(prefix, Mux, true) + Transceiver(prefix, Single, false) + Transceiver(prefix, Short, true)
             + Channel(prefix, Mux + " 1-1") + Channel(prefix, Mux + " 1-2", 1, power: "2000")
             + Channel(prefix, Single + " 2-1", pulse: "0.0020480000001") + Channel(prefix, Single + " 2-2", 5)
-            + Channel(prefix, Short + " 3-1") + Channel(prefix, Short + " 3-2");
+            + Channel(prefix, Short + " 3-1") + Channel(prefix, Short + " 3-2", pulse: "0.003", power: "300");
     }
 
     static string Path(string channel, string name)
@@ -81,6 +82,17 @@ public class NormalOperationFormTests
         h.Get<ComboBox>("comboBoxPower1").SelectedIndex = 0;
         Assert.Equal(2, slaveMode.SelectedIndex);
         Assert.Equal(0, slavePower.SelectedIndex);
+
+        // Channels past the eighth have no row, and the slaves among them are passed over.
+        var channels = Enumerable.Range(1, 9).Select(i => Mux + " 1-" + i).ToArray();
+        var nine = new Harness<NormalOperationForm>("string[] Local/TransceiverMgr/Transceivers = " + Mux + "\n"
+            + "string[] Local/TransceiverMgr/Channels = " + string.Join(" | ", channels) + "\n"
+            + Transceiver("Local", Mux, true) + string.Concat(channels.Select(channel => Channel("Local", channel))));
+        nine.Get<ComboBox>("comboBoxMode1").SelectedIndex = 1;
+        nine.Get<ComboBox>("comboBoxPower1").SelectedIndex = 2;
+        Assert.Equal(1, nine.Get<ComboBox>("comboBoxMode8").SelectedIndex);
+        Assert.Equal(2, nine.Get<ComboBox>("comboBoxPower8").SelectedIndex);
+        Assert.False(nine.Get<ComboBox>("comboBoxPower8").Enabled);
     }
 
     [Fact]
@@ -120,6 +132,7 @@ public class NormalOperationFormTests
         h.Get<ComboBox>("comboBoxPulseDuration1").SelectedIndex = 0;
         h.Get<ComboBox>("comboBoxPower1").SelectedIndex = 2;
         h.Get<NumericUpDown>("numericUpDownTransducerDepth5").Value = 7.25m;
+        h.Get<NumericUpDown>("numericUpDownTransducerDepth6").Value = 6.5m;
         h.Get<NumericUpDown>("numericUpDownMultiplexerActiveChannel").Value = 2;
         h.Click("buttonApply");
         Assert.Equal(1, h.Value(Path(Mux + " 1-1", "ChannelMode")));
@@ -128,6 +141,11 @@ public class NormalOperationFormTests
         Assert.Equal(2000.0, h.Value(Path(Mux + " 1-1", "TransmitPower")));
         Assert.Equal(7.25, h.Value(Path(Short + " 3-1", "TransducerDepth")));
         Assert.Equal(0.002048, h.Value(Path(Single + " 2-1", "PulseLength")));
+        // Boxes with no selection write nothing, and the writes after them go on.
+        Assert.Equal(5, h.Value(Path(Single + " 2-2", "ChannelMode")));
+        Assert.Equal(0.003, h.Value(Path(Short + " 3-2", "PulseLength")));
+        Assert.Equal(300.0, h.Value(Path(Short + " 3-2", "TransmitPower")));
+        Assert.Equal(6.5, h.Value(Path(Short + " 3-2", "TransducerDepth")));
         foreach (string transceiver in new[] { Mux, Single, Short })
             Assert.Equal(2, h.Value(Path(transceiver, "MultiplexerActiveChannel")));
     }

@@ -947,6 +947,8 @@ namespace Lornevia.OperationControl.NormalOperation
                                 // inside the table.
                                 par.GetAttribute("ChannelModeTable", ref parameterAttributeValue);
                                 System.Array attribArray = (System.Array)parameterAttributeValue;
+                                comboBox.SelectedIndexChanged -= new System.EventHandler(this.comboBoxMode_SelectedIndexChanged);
+                                comboBox.Items.Clear();
                                 for (index = 0; index < attribArray.Length; index++)
                                 {
                                     comboBox.Items.Add(attribArray.GetValue(index));
@@ -978,6 +980,7 @@ namespace Lornevia.OperationControl.NormalOperation
                                 object parameterAttributeValue = null;
                                 par.GetAttribute("PulseLengthTable", ref parameterAttributeValue);
                                 System.Array attribArray = (System.Array)parameterAttributeValue;
+                                c.pulseDurationList.Clear();
                                 for (index = 0; index < attribArray.Length; index++)
                                 {
                                     c.pulseDurationList.Add((double)attribArray.GetValue(index));
@@ -1032,6 +1035,7 @@ namespace Lornevia.OperationControl.NormalOperation
                                 object parameterAttributeValue = null;
                                 par.GetAttribute("SampleIntervalTable", ref parameterAttributeValue);
                                 System.Array attribArray = (System.Array)parameterAttributeValue;
+                                c.sampleIntervalList.Clear();
                                 for (index = 0; index < attribArray.Length; index++)
                                 {
                                     c.sampleIntervalList.Add((double)attribArray.GetValue(index));
@@ -1079,6 +1083,7 @@ namespace Lornevia.OperationControl.NormalOperation
                                 object parameterAttributeValue = null;
                                 par.GetAttribute("BandWidthTable", ref parameterAttributeValue);
                                 System.Array attribArray = (System.Array)parameterAttributeValue;
+                                c.bandWidthList.Clear();
                                 for (index = 0; index < attribArray.Length; index++)
                                 {
                                     c.bandWidthList.Add((double)attribArray.GetValue(index));
@@ -1123,6 +1128,9 @@ namespace Lornevia.OperationControl.NormalOperation
                                 object parameterAttributeValue = null;
                                 par.GetAttribute("TransmitPowerTable", ref parameterAttributeValue);
                                 System.Array attribArray = (System.Array)parameterAttributeValue;
+                                c.powerList.Clear();
+                                comboBox.SelectedIndexChanged -= new System.EventHandler(this.comboBoxPower_SelectedIndexChanged);
+                                comboBox.Items.Clear();
                                 for (index = 0; index < attribArray.Length; index++)
                                 {
                                     c.powerList.Add((double)attribArray.GetValue(index));
@@ -1260,12 +1268,12 @@ namespace Lornevia.OperationControl.NormalOperation
         }
         /// <summary>
         /// Slaves follow their master's mode and power, so those two controls are locked. Pulse
-        /// duration and transducer depth stay editable per channel. This assumes every channel has
-        /// a row, as in the eight-row guard elsewhere.
+        /// duration and transducer depth stay editable per channel. Channels past the eighth have
+        /// no row and are skipped, as in the eight-row guard elsewhere.
         /// </summary>
         private void ChannelSlaveParametersDisable()
         {
-            for (int index = 0; index < channelList.Count; index++)
+            for (int index = 0; index < channelList.Count && index < comboBoxModeList.Count; index++)
             {
                 NormalOperationForm.Channel c = channelList[index];
                 if (c.slave == true)
@@ -1284,7 +1292,7 @@ namespace Lornevia.OperationControl.NormalOperation
         /// </summary>
         private void ChannelSlaveModeOverride()
         {
-            for (int index = 0; index < channelList.Count; index++)
+            for (int index = 0; index < channelList.Count && index < comboBoxModeList.Count; index++)
             {
                 NormalOperationForm.Channel cSlave = channelList[index];
                 if (cSlave.slave == true)
@@ -1308,7 +1316,7 @@ namespace Lornevia.OperationControl.NormalOperation
         /// </summary>
         private void ChannelSlavePowerOverride()
         {
-            for (int index = 0; index < channelList.Count; index++)
+            for (int index = 0; index < channelList.Count && index < comboBoxPowerList.Count; index++)
             {
                 NormalOperationForm.Channel cSlave = channelList[index];
                 if (cSlave.slave == true)
@@ -1347,22 +1355,22 @@ namespace Lornevia.OperationControl.NormalOperation
                     for (int index = 0; index < channelList.Count; index++)
                     {
                         NormalOperationForm.Channel c = channelList[index];
-                        if (index < comboBoxModeList.Count)
+                        if (index < comboBoxModeList.Count && comboBoxModeList[index].SelectedIndex >= 0)
                         {
                             // The mode is written as the combo index. This mirrors the read side,
-                            // where the mode value is an index into ChannelModeTable.
+                            // where the mode value is an index into ChannelModeTable. A box with
+                            // no selection (-1) writes nothing, here and for pulse and power.
                             c.mode = comboBoxModeList[index].SelectedIndex;
                             parameterServer.SetParameterByTime_r(appPrefix + c.id+"/ChannelMode",
                                 c.mode, time, new UnknownWrapper(this), ref c.modeCookie, ref cookie);
                         }
-                        if (index < comboBoxPulseDurationList.Count)
+                        if (index < comboBoxPulseDurationList.Count && comboBoxPulseDurationList[index].SelectedIndex >= 0)
                         {
                             ComboBox comboBox = comboBoxPulseDurationList[index];
 
                             // The selected row picks the pulse length. Bandwidth and sample
                             // interval are taken from the same row and kept locally; only pulse
-                            // length is sent. A row with no selection (-1) throws; the outer catch
-                            // logs it and skips the remaining writes.
+                            // length is sent.
                             c.pulseDuration = (double)c.pulseDurationList[comboBox.SelectedIndex];
                             parameterServer.SetParameterByTime_r(appPrefix + c.id+"/PulseLength",
                                 c.pulseDuration, time, new UnknownWrapper(this), ref c.pulseDurationCookie, ref cookie);
@@ -1371,7 +1379,7 @@ namespace Lornevia.OperationControl.NormalOperation
 
                             c.sampleInterval = (double)c.sampleIntervalList[comboBox.SelectedIndex];
                         }
-                        if (index < comboBoxPowerList.Count)
+                        if (index < comboBoxPowerList.Count && comboBoxPowerList[index].SelectedIndex >= 0)
                         {
                             ComboBox comboBox = comboBoxPowerList[index];
 
