@@ -26,7 +26,7 @@ namespace Lornevia.OperationControl.SounderOperationForms {
 	{
 		#region Constant variables
 
-		const string OperationMomdeString = "OperationMode";
+		const string OperationModeString = "OperationMode";
         const string SynchroniserModeString = "SyncMode";
 		const string SynchroniserIntervalString = "Interval";
 		const string SynchroniserExecutePingString = "ExecuteNextPing";
@@ -351,7 +351,7 @@ namespace Lornevia.OperationControl.SounderOperationForms {
             paramSet = new ParameterProxySet(srv);
             paramSet.Add(transceiverManagerMode.Initialize("TransceiverMgr/" + TransceiverManagerModeString));
             paramSet.Add(availableSerialPorts.Initialize("SensorIOControl/HWPortManager/" + AvailableSerialPortsString));
-            paramSet.Add(operationMode.Initialize("OperationControl/" + OperationMomdeString));
+            paramSet.Add(operationMode.Initialize("OperationControl/" + OperationModeString));
             paramSet.Add(synchroniserMode.Initialize("AcousticDeviceSynchroniser/" + SynchroniserModeString));
             paramSet.Add(synchroniserInterval.Initialize("AcousticDeviceSynchroniser/" + SynchroniserIntervalString));
             paramSet.Add(synchroniserNextPing.Initialize("AcousticDeviceSynchroniser/" + SynchroniserExecutePingString));
