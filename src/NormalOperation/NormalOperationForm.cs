@@ -692,7 +692,7 @@ namespace Lornevia.OperationControl.NormalOperation
         }
         #endregion
 
-        #region IPresentation1FormTemplate implementations
+        #region IFormControl implementations
 
         /// <summary>
         /// Window initialization method. Used to initialize form environment.
@@ -1002,9 +1002,9 @@ namespace Lornevia.OperationControl.NormalOperation
                                     // Times are shown in whole microseconds. For example, 0.000256
                                     // s becomes 256us. A row reads like "256us  |  32us  |
                                     // 2425Hz".
-                                    int pulseDuration_us = Convert.ToInt32((double)c.pulseDurationList[index] * 1000000);
-                                    int sampleInterval_us = Convert.ToInt32((double)c.sampleIntervalList[index] * 1000000);
-                                    int bandWidthHz = Convert.ToInt32((double)c.bandWidthList[index]);
+                                    int pulseDuration_us = Convert.ToInt32(c.pulseDurationList[index] * 1000000);
+                                    int sampleInterval_us = Convert.ToInt32(c.sampleIntervalList[index] * 1000000);
+                                    int bandWidthHz = Convert.ToInt32(c.bandWidthList[index]);
                                     string item = pulseDuration_us + "us  |  " + sampleInterval_us + "us  |  " + bandWidthHz + "Hz";
                                     comboBox.Items.Add(item);
 
@@ -1049,9 +1049,9 @@ namespace Lornevia.OperationControl.NormalOperation
                                 comboBox.Items.Clear();
                                 for (index = 0; index < attribArray.Length; index++)
                                 {
-                                    int pulseDuration_us = Convert.ToInt32((double)c.pulseDurationList[index] * 1000000);
-                                    int sampleInterval_us = Convert.ToInt32((double)c.sampleIntervalList[index] * 1000000);
-                                    int bandWidthHz = Convert.ToInt32((double)c.bandWidthList[index]);
+                                    int pulseDuration_us = Convert.ToInt32(c.pulseDurationList[index] * 1000000);
+                                    int sampleInterval_us = Convert.ToInt32(c.sampleIntervalList[index] * 1000000);
+                                    int bandWidthHz = Convert.ToInt32(c.bandWidthList[index]);
                                     string item = pulseDuration_us + "us  |  " + sampleInterval_us + "us  |  " + bandWidthHz + "Hz";
                                     comboBox.Items.Add(item);
 
@@ -1097,9 +1097,9 @@ namespace Lornevia.OperationControl.NormalOperation
                                 comboBox.Items.Clear();
                                 for (index = 0; index < attribArray.Length; index++)
                                 {
-                                    int pulseDuration_us = Convert.ToInt32((double)c.pulseDurationList[index] * 1000000);
-                                    int sampleInterval_us = Convert.ToInt32((double)c.sampleIntervalList[index] * 1000000);
-                                    int bandWidthHz = Convert.ToInt32((double)c.bandWidthList[index]);
+                                    int pulseDuration_us = Convert.ToInt32(c.pulseDurationList[index] * 1000000);
+                                    int sampleInterval_us = Convert.ToInt32(c.sampleIntervalList[index] * 1000000);
+                                    int bandWidthHz = Convert.ToInt32(c.bandWidthList[index]);
                                     string item = pulseDuration_us + "us  |  " + sampleInterval_us + "us  |  " + bandWidthHz + "Hz";
                                     comboBox.Items.Add(item);
 
@@ -1210,12 +1210,12 @@ namespace Lornevia.OperationControl.NormalOperation
                     // token of at least eight characters. The length limit stops short common
                     // tokens from linking unrelated ids. When several transceivers match, the last
                     // one wins.
-                    string[] idChannelSplit = t.id.Split(' ');
-                    string[] idTransceiverSplit = c.id.Split(' ');
+                    string[] idTransceiverSplit = t.id.Split(' ');
+                    string[] idChannelSplit = c.id.Split(' ');
 
-                    foreach (string s1 in idChannelSplit)
+                    foreach (string s1 in idTransceiverSplit)
                     {
-                        foreach (string s2 in idTransceiverSplit)
+                        foreach (string s2 in idChannelSplit)
                         {
                             if (s1 == s2 && s1.Length >= 8)
                             {
@@ -1371,19 +1371,19 @@ namespace Lornevia.OperationControl.NormalOperation
                             // The selected row picks the pulse length. Bandwidth and sample
                             // interval are taken from the same row and kept locally; only pulse
                             // length is sent.
-                            c.pulseDuration = (double)c.pulseDurationList[comboBox.SelectedIndex];
+                            c.pulseDuration = c.pulseDurationList[comboBox.SelectedIndex];
                             parameterServer.SetParameterByTime_r(appPrefix + c.id+"/PulseLength",
                                 c.pulseDuration, time, new UnknownWrapper(this), ref c.pulseDurationCookie, ref cookie);
 
-                            c.bandWidth = (double)c.bandWidthList[comboBox.SelectedIndex];
+                            c.bandWidth = c.bandWidthList[comboBox.SelectedIndex];
 
-                            c.sampleInterval = (double)c.sampleIntervalList[comboBox.SelectedIndex];
+                            c.sampleInterval = c.sampleIntervalList[comboBox.SelectedIndex];
                         }
                         if (index < comboBoxPowerList.Count && comboBoxPowerList[index].SelectedIndex >= 0)
                         {
                             ComboBox comboBox = comboBoxPowerList[index];
 
-                            c.power = (double)c.powerList[comboBox.SelectedIndex];
+                            c.power = c.powerList[comboBox.SelectedIndex];
 
                             parameterServer.SetParameterByTime_r(appPrefix + c.id+"/TransmitPower",
                                 c.power, time, new UnknownWrapper(this), ref c.powerCookie, ref cookie);
