@@ -2,6 +2,7 @@
 /// This form utilize the User.IntParameterProxy class and the User.GUIParameter class.
 using System;
 using System.Windows.Forms;
+using Lornevia.CommonAndInterfaces.Interop.EKDefinitions;
 using Lornevia.CommonAndInterfaces.Utility;
 using Lornevia.CommonAndInterfaces.Utility.Parameter.User;
 
@@ -234,10 +235,10 @@ namespace Lornevia.OperationControl.SounderOperationForms
       if(args.changeType == ParameterProxy.ChangeType.SET)
         return;
       
-      // Bit 0x04 of SyncMode means master and bit 0x08 means slave. If both are set, master wins;
-      // if neither is set, None is shown.
-      bool isMaster = (syncMode.GetValue() & 0x04) != 0;
-      bool isSlave  = (syncMode.GetValue() & 0x08) != 0;
+      // The output trigger bit (0x04) of SyncMode means master and the input trigger bit (0x08)
+      // means slave. If both are set, master wins; if neither is set, None is shown.
+      bool isMaster = (syncMode.GetValue() & (int)EK_SYNCR_MODE_BITS.SYNCR_OUTPUT_TRIGGER) != 0;
+      bool isSlave  = (syncMode.GetValue() & (int)EK_SYNCR_MODE_BITS.SYNCR_INPUT_TRIGGER) != 0;
 
       if(isMaster)
         radioButtonMaster.Checked = true;
@@ -252,32 +253,29 @@ namespace Lornevia.OperationControl.SounderOperationForms
       // Clears only the master and slave bits and keeps the other bits, e.g. 0x0D becomes 0x01.
       // The guard also stops a Set when a server update checks this button and the value already
       // matches, so no echo loop starts.
-      if(radioButtonNone.Checked && (syncMode.GetValue() & 0x0C) != 0)
+      if(radioButtonNone.Checked && (syncMode.GetValue() & (int)(EK_SYNCR_MODE_BITS.SYNCR_OUTPUT_TRIGGER | EK_SYNCR_MODE_BITS.SYNCR_INPUT_TRIGGER)) != 0)
       {
-        int x = syncMode.GetValue() & ~0x0C;
-        syncMode.Set(x);
+        syncMode.Set(syncMode.GetValue() & ~(int)(EK_SYNCR_MODE_BITS.SYNCR_OUTPUT_TRIGGER | EK_SYNCR_MODE_BITS.SYNCR_INPUT_TRIGGER));
       }
     }
 
     private void radioButtonSlave_CheckedChanged(object sender, System.EventArgs e)
     {
-      if(radioButtonSlave.Checked && (syncMode.GetValue() & 0x08) == 0)
+      if(radioButtonSlave.Checked && (syncMode.GetValue() & (int)EK_SYNCR_MODE_BITS.SYNCR_INPUT_TRIGGER) == 0)
       {
         // Adding 0x08 works like OR because the check above proves the bit is clear. It also
         // clears the master bit, e.g. 0x05 becomes 0x09.
-        int x = (syncMode.GetValue() & ~0x04) + (int)0x08;
-        syncMode.Set(x);
+        syncMode.Set((syncMode.GetValue() & ~(int)EK_SYNCR_MODE_BITS.SYNCR_OUTPUT_TRIGGER) + (int)EK_SYNCR_MODE_BITS.SYNCR_INPUT_TRIGGER);
       }
     }
 
     private void radioButtonMaster_CheckedChanged(object sender, System.EventArgs e)
     {
-      if(radioButtonMaster.Checked && (syncMode.GetValue() & 0x04) == 0)
+      if(radioButtonMaster.Checked && (syncMode.GetValue() & (int)EK_SYNCR_MODE_BITS.SYNCR_OUTPUT_TRIGGER) == 0)
       {
         // Adding 0x04 works like OR because the check above proves the bit is clear. It also
         // clears the slave bit, e.g. 0x09 becomes 0x05.
-        int x = (syncMode.GetValue() & ~0x08) + (int)0x04;
-        syncMode.Set(x);
+        syncMode.Set((syncMode.GetValue() & ~(int)EK_SYNCR_MODE_BITS.SYNCR_INPUT_TRIGGER) + (int)EK_SYNCR_MODE_BITS.SYNCR_OUTPUT_TRIGGER);
       }
     }
 
