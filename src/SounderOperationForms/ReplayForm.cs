@@ -372,9 +372,7 @@ namespace Lornevia.OperationControl.SounderOperationForms
                 Int32 startHeight = stg.GetLongValue("Height", Bounds.Height);
                 Int32 startWidth = stg.GetLongValue("Width", Bounds.Width);
                 // Force fixed dialog size
-                int height = Bounds.Height;
-                int width = Bounds.Width;
-                SetBounds(startLeft, startTop, width, height);
+                SetBounds(startLeft, startTop, Bounds.Width, Bounds.Height);
             }
             catch (System.Exception)
             {
@@ -460,20 +458,17 @@ namespace Lornevia.OperationControl.SounderOperationForms
         {
             string fileName = Path.GetFileName(filePath);
             string dirName = Path.GetDirectoryName(filePath);
-            int res;
 
             foreach (ListViewItem i in this.listViewFiles.Items)
             {
                 if ((i.Text == fileName) && (i.SubItems[1].Text == dirName))
                 {
-                    res = this.listViewFiles.Items.IndexOf(i);
-                    return res;
+                    return this.listViewFiles.Items.IndexOf(i);
                 }
             }
             ListViewItem lvItem = new ListViewItem(fileName);
             lvItem.SubItems.Add(dirName);
-            res = (this.listViewFiles.Items.Add(lvItem).Index);
-            return res;
+            return this.listViewFiles.Items.Add(lvItem).Index;
         }
 
         /// <summary>
